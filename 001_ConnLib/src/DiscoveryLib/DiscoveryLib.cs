@@ -4,13 +4,11 @@ using System.Collections.Generic;
 using System.Linq;
 using ConnLib;
 using ConnLib.Log;
+using Param = ConnLib.Param;
 
 #region Discovery Process
 
 namespace DiscoveryLib {
-    // 수신 데이타 저장
-    public delegate void DiscoveryHandler(object sender, DiscoveryInfo info);
-
     #region Discovery Class
 
     /// <summary>

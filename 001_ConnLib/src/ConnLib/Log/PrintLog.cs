@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 
 namespace ConnLib.Log
 {
@@ -15,6 +16,11 @@ namespace ConnLib.Log
 			try
 			{
 				var stack = new StackTrace(true);
+
+				// the caller is the first frame outside this class
+				var method = stack.GetFrames().Select(frame => frame.GetMethod()).First(m => m.DeclaringType != typeof(PrintLog));
+				string strText = (args.Length == 0) ? strMsg : string.Format(strMsg, args);
+				Trace.WriteLine(string.Format("[{0}.{1}] {2}", method.DeclaringType?.Name, method.Name, strText));
 			}
 			catch (Exception)
 			{

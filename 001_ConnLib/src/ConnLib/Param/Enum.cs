@@ -33,6 +33,7 @@ namespace ConnLib.Param
 		/// </summary>
 		BROADCAST = 0x02,
 		MULTICAST = 0x04,
+		DEFAULT = BROADCAST | MULTICAST,
 	}
 
 	/// <summary>
