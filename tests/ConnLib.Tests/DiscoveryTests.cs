@@ -74,7 +74,7 @@ namespace ConnLib.Tests
             info.sGateway = "127.0.0.254";
 
             discovery.SaveRequest(info.cMAC, info);
-            Assert.NotNull(printed.WaitFor("saved"));
+            Assert.NotNull(printed.WaitFor(line => line.StartsWith("saved")));
 
             var saved = Discover();
             Assert.Equal(1, saved.iIpMode);

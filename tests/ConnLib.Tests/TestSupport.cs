@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using ConnLib;
 
 namespace ConnLib.Tests
@@ -51,6 +53,40 @@ namespace ConnLib.Tests
             return null;
         }
 
-        public string WaitFor(string text, int milliseconds = 5000) => WaitFor(item => item.Contains(text), milliseconds);
+        public string WaitFor(string text, int milliseconds = 5000) => WaitFor(item => item == text, milliseconds);
+    }
+
+    /// <summary>
+    /// A plain TCP peer on loopback, so a test controls what a TelnetCtrl reads and when.
+    /// </summary>
+    sealed class Peer : IDisposable
+    {
+        readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        TcpClient client;
+        StreamReader reader;
+
+        public Peer() => listener.Start();
+
+        public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
+
+        public void Accept()
+        {
+            var accept = listener.AcceptTcpClientAsync();
+            if (!accept.Wait(5000))
+                throw new TimeoutException("no client connected");
+            client = accept.Result;
+            client.ReceiveTimeout = 5000;
+            reader = new StreamReader(client.GetStream(), Encoding.ASCII);
+        }
+
+        public string ReadLine() => reader.ReadLine();
+
+        public void Write(string text) => client.GetStream().Write(Encoding.ASCII.GetBytes(text));
+
+        public void Dispose()
+        {
+            client?.Close();
+            listener.Stop();
+        }
     }
 }

@@ -118,7 +118,7 @@ namespace ConnLib
 		protected void ShowMessage()
 		{
 			// show receive message
-			if (m_strReceivedMessage.EndsWith("\r") || m_strReceivedMessage.EndsWith("\n") || m_strReceivedMessage.EndsWith(EOT))
+			if (m_strReceivedMessage.EndsWith("\r", StringComparison.Ordinal) || m_strReceivedMessage.EndsWith("\n", StringComparison.Ordinal) || m_strReceivedMessage.EndsWith(EOT, StringComparison.Ordinal))
 			{
 				PrintLog.Log("Receive: {0}", m_strReceivedMessage);
 				ShowMessage(m_strReceivedMessage);
