@@ -1,4 +1,5 @@
 using System;
+using ConnLib.Log;
 using Utility;
 
 namespace VideoWallApp

@@ -19,7 +19,7 @@ namespace VideoWallApp
 		/// <summary>
 		/// The name may be null; Index is fixed here and cannot change afterwards.
 		/// </summary>
-		public InputItemModel(int index, string name = null)
+		public InputItemModel(int index = 0, string name = null)
 		{
 			Index = index;
 			ItemName = name;

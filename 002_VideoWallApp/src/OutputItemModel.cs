@@ -18,7 +18,7 @@ namespace VideoWallApp
 		/// <summary>
 		/// Index is set once here; the name may stay null.
 		/// </summary>
-		public OutputItemModel(int index, string name = null)
+		public OutputItemModel(int index = 0, string name = null)
 		{
 			Index = index;
 			ItemName = name;

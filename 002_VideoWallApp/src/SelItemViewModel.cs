@@ -17,7 +17,7 @@ namespace VideoWallApp
         /// </summary>
         public DetailModel Model { get { if (m_oModel == null) m_oModel = new DetailModel(); return m_oModel; } }
         public int Id { get { return Model.Id; } set { Model.Id = value; } }
-        public Param.CTRL_TYPE Type { get { return Model.Type; } }
+        public ConnLib.Param.CTRL_TYPE Type { get { return Model.Type; } }
         public String Content { get { return Model.Content; } }
         public DiscoveryInfo DetailInfo { get { return Model.DetailInfo; } }
         /// <summary>
@@ -29,9 +29,9 @@ namespace VideoWallApp
             {
                 switch (Type)
                 {
-                    case Param.CTRL_TYPE.HID:
+                    case ConnLib.Param.CTRL_TYPE.HID:
                         return Model.DetailInfo.sMacAddr;
-                    case Param.CTRL_TYPE.UART:
+                    case ConnLib.Param.CTRL_TYPE.UART:
                         return Model.Content;
                     default:
                         return String.Empty;

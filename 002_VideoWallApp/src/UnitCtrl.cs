@@ -1,4 +1,5 @@
 using ConnLib;
+using ConnLib.Log;
 using System;
 using Utility;
 
@@ -6,7 +7,7 @@ namespace VideoWallApp
 {
     public class UnitCtrl
     {
-        public Param.CTRL_TYPE eType { get; private set; }
+        public ConnLib.Param.CTRL_TYPE eType { get; private set; }
         public String strContent { get; private set; }
         public Int32 nTag { get; private set; }
 
@@ -27,19 +28,19 @@ namespace VideoWallApp
         public MessageHandler ReceiveMessage;
         public MessageHandler OccurError;
 
-        public UnitCtrl(Param.CTRL_TYPE type, string content)
+        public UnitCtrl(ConnLib.Param.CTRL_TYPE type, string content)
         {
             // The tag is the TCP port (23) for TCP and the baud rate (19200) otherwise.
             // Unsupported types are rejected later, in Connect.
-            Initialize(type, content, type == Param.CTRL_TYPE.TCP ? (Int32)23 : (Int32)19200);
+            Initialize(type, content, type == ConnLib.Param.CTRL_TYPE.TCP ? (Int32)23 : (Int32)19200);
         }
 
-        public UnitCtrl(Param.CTRL_TYPE type, String content, Int32 tag)
+        public UnitCtrl(ConnLib.Param.CTRL_TYPE type, String content, Int32 tag)
         {
             Initialize(type, content, tag);
         }
 
-        private void Initialize(Param.CTRL_TYPE type, String content, Int32 tag)
+        private void Initialize(ConnLib.Param.CTRL_TYPE type, String content, Int32 tag)
         {
             eType = type;
             strContent = content;
@@ -77,11 +78,11 @@ namespace VideoWallApp
                 {
                     switch (eType)
                     {
-                        case Param.CTRL_TYPE.TCP:
+                        case ConnLib.Param.CTRL_TYPE.TCP:
                             m_oCtrl = new TelnetCtrl();
                             break;
 
-                        case Param.CTRL_TYPE.RS232:
+                        case ConnLib.Param.CTRL_TYPE.RS232:
                             m_oCtrl = new RS232Ctrl();
                             break;
 

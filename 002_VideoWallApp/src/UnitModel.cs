@@ -8,6 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 
 using ConnLib;
+using ConnLib.Log;
 using ConnLib.Param;
 using DiscoveryLib;
 using Utility;

@@ -6,7 +6,7 @@ using System.Text;
 using System.Windows;
 using System.Windows.Input;
 using Utility;
-using static ConnLib.Param;
+using ConnLib.Param;
 
 namespace VideoWallApp
 {
