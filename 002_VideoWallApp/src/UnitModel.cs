@@ -442,6 +442,7 @@ namespace VideoWallApp
                 GetLayoutSettings();
 
             SendCommand(SYSTEM_CMD.GET_MACHINE_STATUS);
+            GetAutoPowerSettings();
             m_ctsDetecting = new CancellationTokenSource();
             // Keep-alive loop. Any recognised reply sets m_evSignal and restarts the 5 s wait.
             // After 5 s of silence the unit is probed with GET_DEVICE_ACTIVE. If nothing arrives
@@ -1121,6 +1122,10 @@ namespace VideoWallApp
                 case UI_CMD.DISCONNECT:
                     ConnectUnit(false);
                     break;
+                case UI_CMD.RELINK_NETWORK:
+                    ConnectUnit(false);
+                    ConnectUnit(true);
+                    break;
                 case UI_CMD.SET_LAYOUT:
                     SetLayoutSettings((LayoutModel)sender);
                     break;
@@ -1352,8 +1357,9 @@ namespace VideoWallApp
 
         private void GetSystemSettings()
         {
-            // Marks every system command from GET_MODEL_NAME through UPDATE_FW as expected.
-            for (SYSTEM_CMD cmd = SYSTEM_CMD.GET_MODEL_NAME; cmd <= SYSTEM_CMD.UPDATE_FW; cmd++)
+            // Marks the system commands from GET_MODEL_NAME up to UPDATE_FW, which no reply
+            // records, as expected.
+            for (SYSTEM_CMD cmd = SYSTEM_CMD.GET_MODEL_NAME; cmd < SYSTEM_CMD.UPDATE_FW; cmd++)
                 SetStatus(INIT_STATUS.SYSTEM_CHECKSUM, cmd);
         }
 
