@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using Utility;
 
@@ -211,6 +212,42 @@ namespace VideoWallApp
             }
 
             new AutoPowerSettings(vmUnit.AutoPowerSetup) { Owner = this }.ShowDialog();
+        }
+
+        private void Slider_DragStarted(object sender, DragStartedEventArgs e)
+        {
+            Slider sldSender = sender as Slider;
+            if (null == sldSender)
+            {
+                return;
+            }
+
+            UnitViewModel vmUnit = sldSender.DataContext as UnitViewModel;
+            if (null == vmUnit)
+            {
+                return;
+            }
+
+            // Values are only remembered while dragging.
+            vmUnit.CanExecuteCommand.Execute(false);
+        }
+
+        private void Slider_DragCompleted(object sender, DragCompletedEventArgs e)
+        {
+            Slider sldSender = sender as Slider;
+            if (null == sldSender)
+            {
+                return;
+            }
+
+            UnitViewModel vmUnit = sldSender.DataContext as UnitViewModel;
+            if (null == vmUnit)
+            {
+                return;
+            }
+
+            // The final value is posted.
+            vmUnit.CanExecuteCommand.Execute(true);
         }
 
         private void FwFileBrowse_Click(object sender, RoutedEventArgs e)
