@@ -214,7 +214,11 @@ namespace VideoWallApp
             new AutoPowerSettings(vmUnit.AutoPowerSetup) { Owner = this }.ShowDialog();
         }
 
-        private void Slider_DragStarted(object sender, DragStartedEventArgs e)
+        /// <summary>
+        /// Handles both ends of a slider drag: while it lasts the unit only keeps the last value,
+        /// and that value is posted when it ends.
+        /// </summary>
+        private void Slider_Drag(object sender, RoutedEventArgs e)
         {
             Slider sldSender = sender as Slider;
             if (null == sldSender)
@@ -228,26 +232,7 @@ namespace VideoWallApp
                 return;
             }
 
-            // Values are only remembered while dragging.
-            vmUnit.CanExecuteCommand.Execute(false);
-        }
-
-        private void Slider_DragCompleted(object sender, DragCompletedEventArgs e)
-        {
-            Slider sldSender = sender as Slider;
-            if (null == sldSender)
-            {
-                return;
-            }
-
-            UnitViewModel vmUnit = sldSender.DataContext as UnitViewModel;
-            if (null == vmUnit)
-            {
-                return;
-            }
-
-            // The final value is posted.
-            vmUnit.CanExecuteCommand.Execute(true);
+            vmUnit.CanExecuteCommand.Execute(e.RoutedEvent == Thumb.DragCompletedEvent);
         }
 
         private void FwFileBrowse_Click(object sender, RoutedEventArgs e)
