@@ -16,7 +16,6 @@ using DiscoveryLib;
 
 public sealed class DiscoveryUnit : IDisposable
 {
-    private static readonly Encoding Latin1 = Encoding.Latin1;
     private readonly UdpClient socket;
     private readonly int replyPort;
 
@@ -95,7 +94,7 @@ public sealed class DiscoveryUnit : IDisposable
         foreach (var text in new[] { info.sProductID, info.sProductName, info.sSN, info.sFirmwareVer,
                                      info.sHardwareVer, info.sDescription, info.sVendorID, info.sProtocolVer })
         {
-            var bytes = Latin1.GetBytes(text);
+            var bytes = Encoding.Latin1.GetBytes(text);
             reply.Add((byte)bytes.Length);
             reply.AddRange(bytes);
         }
