@@ -158,12 +158,12 @@ namespace VideoWallApp
             return true;
         }
         /// <summary>
-        /// Returns the smallest non-negative Id not in use, so with Ids {0,1,3} the next is 2; Ids
+        /// Returns the smallest positive Id not in use, so with Ids {1,2,4} the next is 3; Ids
         /// freed by removal are reused.
         /// </summary>
         private int GenerateId()
         {
-            int i = 0;
+            int i = 1;
             var ids = from o in this.SelUnitItems select o.Id;
             while (ids.Contains(i))
             {
@@ -181,8 +181,6 @@ namespace VideoWallApp
             if (src < 0) return;
             int dst = src + offset;
             if (dst < 0 || dst >= this.SelUnitItems.Count) return;
-            // Ids here become position plus one, while GenerateId starts at zero, so the two
-            // numberings can overlap.
             this.SelUnitItems[dst].Id = src + 1;
             this.UnitItem.Id = dst + 1;
             // Move raises a Move event with no new or old items, so OnCollectionChanged posts
