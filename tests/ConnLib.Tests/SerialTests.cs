@@ -42,7 +42,8 @@ namespace ConnLib.Tests
                 Assert.True(a.IsConnected && b.IsConnected);
 
                 a.Send("hello");
-                Assert.NotNull(atB.WaitFor(message => message.StartsWith("hello")));
+                // one line end per command, so no empty line follows it
+                Assert.Equal("hello" + Environment.NewLine, atB.WaitFor(message => message.StartsWith("hello")) + atB.WaitFor(_ => true, 500));
                 b.Send("world");
                 Assert.NotNull(atA.WaitFor(message => message.StartsWith("world")));
             }

@@ -2,6 +2,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using Xunit;
 
@@ -9,6 +10,14 @@ namespace ConnLib.Tests
 {
     public class UdpTests
     {
+        /// <summary>
+        /// Sends from the given local addresses, as if the scan had found them.
+        /// </summary>
+        class ScanningUdpCtrl : UdpCtrl
+        {
+            public IPEndPoint[] LocalEndPoints { set { ipLocalEndPoints = value; } }
+        }
+
         static BlockingCollection<(IPEndPoint Sender, string Message)> Received(Controller ctrl)
         {
             var received = new BlockingCollection<(IPEndPoint, string)>();
@@ -73,6 +82,38 @@ namespace ConnLib.Tests
                 // and no more than one from each
                 Thread.Sleep(500);
                 Assert.Empty(atServer);
+            }
+            finally
+            {
+                sender.Disconnect();
+                server.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void UdpCtrlGoesOnSendingFromTheOtherAddressesWhenOneCannotBeBound()
+        {
+            // a port held by another socket stands for an address that can no longer be bound
+            using var taken = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            int port = Ports.FreeUdp();
+            var server = new UdpServer();
+            var sender = new ScanningUdpCtrl();
+            var atServer = Received(server);
+            var errors = new Events();
+            errors.Watch(sender);
+            try
+            {
+                server.Connect("127.0.0.1", port);
+                sender.Connect("127.0.0.1", port);
+                sender.LocalEndPoints = new[] { (IPEndPoint)taken.Client.LocalEndPoint, new IPEndPoint(IPAddress.Loopback, 0) };
+                sender.Send("first");
+                sender.Send("second");
+
+                Assert.True(atServer.TryTake(out var first, 5000));
+                Assert.Equal("first" + System.Environment.NewLine, first.Message);
+                Assert.True(atServer.TryTake(out var second, 5000));
+                Assert.Equal("second" + System.Environment.NewLine, second.Message);
+                Assert.NotNull(errors.WaitFor(message => message.StartsWith("error: ")));
             }
             finally
             {

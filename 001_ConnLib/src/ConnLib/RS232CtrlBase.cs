@@ -198,7 +198,7 @@ namespace ConnLib
 							m_strBackupCommand = strCmd;
 
 							// send
-							serialPort.WriteLine(strCmd + Environment.NewLine);
+							serialPort.Write(strCmd + Environment.NewLine);
 						}
 
 						Thread.Sleep(100);

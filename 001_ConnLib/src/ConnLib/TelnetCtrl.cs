@@ -152,8 +152,7 @@ namespace ConnLib
 					}
 					catch (System.IO.IOException e)
 					{
-						// InnerException is read without a null check.
-						if (e.InnerException.GetType() == typeof(SocketException))
+						if (e.InnerException is SocketException)
 						{
 							var sockEx = e.InnerException as SocketException;
 							strError = String.Format("{0} ({1})", sockEx.Message, sockEx.ErrorCode);
@@ -246,7 +245,7 @@ namespace ConnLib
 						}
 						catch (System.IO.IOException e)
 						{
-							if (e.InnerException.GetType() == typeof(SocketException))
+							if (e.InnerException is SocketException)
 							{
 								var sockEx = e.InnerException as SocketException;
 								strError = String.Format("{0} ({1})", sockEx.Message, sockEx.ErrorCode);

@@ -102,15 +102,19 @@ namespace ConnLib
 			if (!client.Connected)
 				return;
 
-			// Handlers are attached before Connect, so the first connect event reaches the server.
+			// Handlers are attached and the child listed before Connect, so the first connect event
+			// reaches the server and a failed Connect removes the child again.
 			var child = new TelnetCtrl();
 			child.ConnectionHandler += new StateHandler(ClientConnectHandler);
 			child.ReceiverHandler += new MessageHandler(ClientReceiverHandler);
 			child.ErrorHandler += new MessageHandler(ClientErrorHandler);
+			// The list is changed from accept callbacks and from client error handlers, so it is
+			// locked.
+			lock (telnetClients)
+			{
+				telnetClients.Add(child);
+			}
 			child.Connect(client);
-			// The list is changed from accept callbacks and from client error handlers without a
-			// lock.
-			telnetClients.Add(child);
 		}
 
 		private void DisconnectClient(TelnetCtrl child)
@@ -122,7 +126,10 @@ namespace ConnLib
 			child.ConnectionHandler -= new StateHandler(ClientConnectHandler);
 			child.ReceiverHandler -= new MessageHandler(ClientReceiverHandler);
 			child.ErrorHandler -= new MessageHandler(ClientErrorHandler);
-			telnetClients.Remove(child);
+			lock (telnetClients)
+			{
+				telnetClients.Remove(child);
+			}
 		}
 
 		private void ClientConnectHandler(object sender, bool isConnected)
@@ -162,11 +169,14 @@ namespace ConnLib
 		/// <param name="msg"></param>
 		public void SendMessage(string msg)
 		{
-			foreach (var child in telnetClients)
+			lock (telnetClients)
 			{
-				if (child.IsConnected)
+				foreach (var child in telnetClients)
 				{
-					child.Send(msg);
+					if (child.IsConnected)
+					{
+						child.Send(msg);
+					}
 				}
 			}
 		}

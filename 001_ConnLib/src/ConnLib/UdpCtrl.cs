@@ -136,8 +136,17 @@ namespace ConnLib
 			{
 				foreach (var localEndPoint in ipLocalEndPoints)
 				{
-					SetSocket(localEndPoint);
-					udpClient.Send(byteData, byteData.Length, ipRemoteEndPoint);
+					// A failure on one interface is reported, and the others are still tried.
+					try
+					{
+						SetSocket(localEndPoint);
+						udpClient.Send(byteData, byteData.Length, ipRemoteEndPoint);
+					}
+					catch (Exception e)
+					{
+						PrintLog.Log("[CommandDeliver] Exception = {0}", e.Message);
+						ShowError(e.Message);
+					}
 				}
 			}
 			else
@@ -153,14 +162,14 @@ namespace ConnLib
 		private void SetSocket(IPEndPoint localEndPoint)
 		{
 			// Replaces the client's socket on every call. The new one allows broadcast and is
-			// bound to one interface.
+			// bound to one interface; the client holds it before Bind, so it is closed with the
+			// client even when Bind fails.
 			udpClient.Client.Close();
 
 			Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+			udpClient.Client = socket;
 			socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, true);
 			socket.Bind(localEndPoint);
-
-			udpClient.Client = socket;
 
 			if (IsMulticast)
 			{
