@@ -1,6 +1,7 @@
 using Utility;
 using System;
 using System.IO;
+using System.Text.RegularExpressions;
 
 namespace VideoWallApp
 {
@@ -104,14 +105,13 @@ namespace VideoWallApp
 
         private void OpenHexFile(string path)
         {
-            // Tokens may be split by spaces, commas or line breaks.
-            string[] arHex = Utility.Common.SplitString(File.ReadAllText(path), new char[] { ' ', ',', '\r', '\n' });
+            // Tokens may be split by spaces, commas or line breaks. A comment runs from // to the
+            // end of its line and is dropped before the split.
+            string[] arHex = Utility.Common.SplitString(Regex.Replace(File.ReadAllText(path), "//.*", string.Empty), new char[] { ' ', ',', '\r', '\n' });
             string[] arData = new string[arHex.Length];
             int nIndex = 0;
             for (int k = 0; (k < arHex.Length); k++)
             {
-                // Only tokens beginning with // are skipped; other words in a comment line are
-                // still parsed as hex.
                 if (arHex[k].StartsWith("//")) continue; //comment
                 arData[nIndex++] = string.Format("{0:X2}", Convert.ToInt32(arHex[k], 16));
             }
@@ -129,9 +129,9 @@ namespace VideoWallApp
             // bytes.
             Array.Clear(m_arEdidData, 0, m_arEdidData.Length);
             var ext = Path.GetExtension(path);
-            // The extension check is case-sensitive, so ".BIN" or ".HEX" is not loaded.
-            if (ext.Equals(".bin")) OpenBinFile(path);                     
-            else if (ext.Equals(".hex")) OpenHexFile(path);
+            // The extension check ignores case, as the dialog's filter does.
+            if (ext.Equals(".bin", StringComparison.OrdinalIgnoreCase)) OpenBinFile(path);                     
+            else if (ext.Equals(".hex", StringComparison.OrdinalIgnoreCase)) OpenHexFile(path);
         }
     }
 }

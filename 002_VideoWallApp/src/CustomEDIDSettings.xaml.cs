@@ -29,14 +29,16 @@ namespace VideoWallApp
             var vm = btn.DataContext as CustomEDIDItemViewModel;
             if (null == vm) return;
 
-            var ofd = new OpenFileDialog();
-            // The hex / bin filter is listed first, so it is the one the dialog selects by
-            // default.
-            ofd.Filter = " hex / bin | *.hex; *.bin| hex | *.hex| bin | *.bin| All Files | *.*";
-            var result = ofd.ShowDialog();
-            if (System.Windows.Forms.DialogResult.OK == result)
+            using (var ofd = new OpenFileDialog())
             {
-                vm.FileName = ofd.FileName;
+                // The hex / bin filter is listed first, so it is the one the dialog selects by
+                // default.
+                ofd.Filter = " hex / bin | *.hex; *.bin| hex | *.hex| bin | *.bin| All Files | *.*";
+                var result = ofd.ShowDialog();
+                if (System.Windows.Forms.DialogResult.OK == result)
+                {
+                    vm.FileName = ofd.FileName;
+                }
             }
         }
     }

@@ -310,8 +310,10 @@ namespace VideoWallApp
                     break;
                 }
 
-                var vu = UnitItems.Where(unit => unit.IsReady);
-                if (vu.Count() == UnitItems.Count()) break;
+                // The units are copied on the UI thread, which adds and removes them.
+                var units = Application.Current.Dispatcher.Invoke(() => UnitItems.ToArray());
+                var vu = units.Where(unit => unit.IsReady);
+                if (vu.Count() == units.Length) break;
 
                 // Waits up to one second; setting m_evStopChecker ends the wait early during
                 // shutdown.
@@ -328,7 +330,7 @@ namespace VideoWallApp
                 {
                     if (--m_nRetryTimes >= 0)
                     {
-                        foreach (var item in UnitItems)
+                        foreach (var item in units)
                         {
                             if (vu.Contains(item) || null == item.Model) continue;
                             item.IsConnected = false;

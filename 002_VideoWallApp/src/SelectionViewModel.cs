@@ -37,8 +37,8 @@ namespace VideoWallApp
 
         #region [Internal Fields]
         /// <summary>
-        /// Runs commands raised by an item; HandleMe is attached only while the item sits in one of
-        /// the two collections.
+        /// Runs commands raised by an item; HandleMe is attached once, while the item sits in
+        /// SelUnitItems, whose rows raise the commands.
         /// </summary>
         private void HandleItem(object sender, ValueArgs<SEL_ITEM_CMD> e)
         {
@@ -183,8 +183,7 @@ namespace VideoWallApp
             if (dst < 0 || dst >= this.SelUnitItems.Count) return;
             this.SelUnitItems[dst].Id = src + 1;
             this.UnitItem.Id = dst + 1;
-            // Move raises a Move event with no new or old items, so OnCollectionChanged posts
-            // nothing for it.
+            // Move raises a Move event, which OnCollectionChanged ignores.
             this.SelUnitItems.Move(src, dst);
         }
         private void RefreshUnits()
@@ -284,11 +283,13 @@ namespace VideoWallApp
         }
         private void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            // A move carries its item as both new and old; the item stays selected.
+            if (e.Action == NotifyCollectionChangedAction.Move) return;
             if (e.NewItems != null)
             {
                 foreach (SelItemViewModel item in e.NewItems)
                 {
-                    item.HandleMe += this.HandleItem;
+                    if (sender.Equals(SelUnitItems)) item.HandleMe += this.HandleItem;
                     // Each added item becomes the current item, so after a batch add the last one
                     // is current.
                     this.UnitItem = item;

@@ -149,12 +149,14 @@ namespace VideoWallApp
 
         public void SendCommand(String command)
         {
-            // Commands are dropped silently before the first Connect and after Disconnect.
-            if (m_oCtrl == null)
+            // Commands are dropped silently before the first Connect and after Disconnect. The
+            // field is read once, as Disconnect may clear it on another thread.
+            var ctrl = m_oCtrl;
+            if (ctrl == null)
                 return;
 
             PrintLog.Log("send: {0}", command);
-            m_oCtrl.Send(command);
+            ctrl.Send(command);
         }
     }
 }

@@ -444,6 +444,8 @@ namespace VideoWallApp
             SendCommand(SYSTEM_CMD.GET_MACHINE_STATUS);
             GetAutoPowerSettings();
             m_ctsDetecting = new CancellationTokenSource();
+            // The loop keeps its own token, so a later connection's new source does not revive it.
+            var token = m_ctsDetecting.Token;
             // Keep-alive loop. Any recognised reply sets m_evSignal and restarts the 5 s wait.
             // After 5 s of silence the unit is probed with GET_DEVICE_ACTIVE. If nothing arrives
             // within 3 more seconds, the unit is treated as disconnected.
@@ -451,7 +453,7 @@ namespace VideoWallApp
                 {
                     while (true)
                     {
-                        if (m_ctsDetecting.Token.IsCancellationRequested)
+                        if (token.IsCancellationRequested)
                             break;
 
                         if (!m_evSignal.WaitOne(5000))
@@ -462,7 +464,7 @@ namespace VideoWallApp
                         }
                     }
                 }
-            , m_ctsDetecting.Token);
+            , token);
         }
 
         private void ResetStatus()
@@ -818,7 +820,7 @@ namespace VideoWallApp
                     // after it, spaces included.
                     int id = Convert.ToInt32(arrData[nameIndex - 1]);
                     string name = string.Join(" ", arrData.Skip(nameIndex + 1));
-                    if (CanChange(INPUT_CMD.SET_EDID_NAME, id, strValue))
+                    if (CanChange(INPUT_CMD.SET_EDID_NAME, id, name))
                     {
                         EDIDCollection[id - 1].Content = name;
                         // Numbers 7 and up are custom EDIDs: EDID 7 maps to CustomEDIDItems[0] and
@@ -1488,6 +1490,11 @@ namespace VideoWallApp
                 // Clearing Ctrl makes IsConnected false, and any later SendCommand does nothing.
                 Ctrl = null;
             }
+
+            // No connect event reaches this model any more, so the keep-alive loop is stopped
+            // here; the event wakes it from its wait.
+            if (m_ctsDetecting != null) m_ctsDetecting.Cancel();
+            m_evSignal.Set();
 
             LayoutItem.CommandReceived -= OnCommandReceived;
             LayoutItem.ValueChanged -= OnValueChanged;

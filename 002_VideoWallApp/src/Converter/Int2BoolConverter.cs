@@ -63,10 +63,10 @@ namespace Converter
             }
 
             // Unchecking writes nothing back, so only the control being checked pushes its
-            // parameter into the source.
+            // parameter into the source, as one integer: the first value of a list such as "1|3".
             if (true == (bool)value)
             {
-                return parameter;
+                return System.Convert.ToInt32(parameter.ToString().Split('|')[0]);
             }
 
             return Binding.DoNothing;
