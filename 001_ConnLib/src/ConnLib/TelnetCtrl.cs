@@ -127,7 +127,7 @@ namespace ConnLib
 			while (m_isReceiving)
 			{
 				// check connection
-				isLost = CheckConnected();
+				isLost = IsConnectionLost();
 
 				if (telnetStream.CanRead && telnetStream.DataAvailable)
 				{
@@ -222,7 +222,7 @@ namespace ConnLib
 				if (m_isSending)
 				{
 					// check connection
-					isLost = CheckConnected();
+					isLost = IsConnectionLost();
 
 					if (telnetStream.CanWrite && !string.IsNullOrEmpty(strCmd))
 					{
@@ -288,24 +288,24 @@ namespace ConnLib
 		/// True means the link is lost. Readable with zero bytes peeked means the peer closed. A
 		/// socket error also counts as lost.
 		/// </summary>
-		private bool CheckConnected()
+		private bool IsConnectionLost()
 		{
-			bool IsConnect = false;
+			bool isLost = false;
 			byte[] tmp = new byte[1];
 
 			try
 			{
 				if (telnetClient.Connected && telnetClient.Client.Poll(0, SelectMode.SelectRead))
 				{
-					IsConnect = (0 == telnetClient.Client.Receive(tmp, SocketFlags.Peek));
+					isLost = (0 == telnetClient.Client.Receive(tmp, SocketFlags.Peek));
 				}
 			}
 			catch (SocketException)
 			{
-				IsConnect = true;
+				isLost = true;
 			}
 
-			return IsConnect;
+			return isLost;
 		}
 		#endregion
 	}

@@ -14,8 +14,8 @@ namespace ConnLib
 	public class UdpServer : UdpCtrl
 	{
 		#region De/Constructor
-		public UdpServer(bool multicase = false)
-			: base(multicase, true)
+		public UdpServer(bool multicast = false)
+			: base(multicast, true)
 		{ }
 		#endregion
 

@@ -266,9 +266,9 @@ namespace DiscoveryLib {
                 if (args.Count() < 1) { return; }
                 // The single argument here holds the target MAC bytes, which is what RebootRequest
                 // takes.
-                var info = args[0] as byte[];
-                if (info == null) { return; }
-                if (m_oMulticast != null) { m_oMulticast.RebootRequest(info); }
+                var mac = args[0] as byte[];
+                if (mac == null) { return; }
+                if (m_oMulticast != null) { m_oMulticast.RebootRequest(mac); }
             }
         }
         public void SendRequest(Param.REQUEST_TYPE type, params object[] args) {
