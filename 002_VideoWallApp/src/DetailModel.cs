@@ -4,7 +4,7 @@ using System.Windows;
 namespace VideoWallApp
 {
     /// <summary>
-    /// Describes one entry in the wall: a unit with an id, a group by name, or a discovered device
+    /// Describes one entry in the wall: a unit with an id, a serial port by name, or a discovered device
     /// by IP.
     /// </summary>
     public class DetailModel : BaseModel
@@ -70,11 +70,11 @@ namespace VideoWallApp
         }
 
         /// <summary>
-        /// Groups keep Id at 0 and carry only a name.
+        /// Serial ports keep Id at 0 and carry only the port name.
         /// </summary>
         public DetailModel(string name)
         {
-            Type = ConnLib.Param.CTRL_TYPE.GROUP;
+            Type = ConnLib.Param.CTRL_TYPE.RS232;
             Content = name;
             DetailInfo = new DiscoveryLib.DiscoveryInfo();
         }
@@ -86,7 +86,7 @@ namespace VideoWallApp
                 info = new DiscoveryLib.DiscoveryInfo();
             }
 
-            Type = ConnLib.Param.CTRL_TYPE.DEVICE;
+            Type = ConnLib.Param.CTRL_TYPE.TELNET;
             // A discovered device is labelled by its IP address.
             Content = info.sIpAddr;
             DetailInfo = info;

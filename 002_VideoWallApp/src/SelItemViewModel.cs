@@ -29,9 +29,9 @@ namespace VideoWallApp
             {
                 switch (Type)
                 {
-                    case ConnLib.Param.CTRL_TYPE.HID:
+                    case ConnLib.Param.CTRL_TYPE.TELNET:
                         return Model.DetailInfo.sMacAddr;
-                    case ConnLib.Param.CTRL_TYPE.UART:
+                    case ConnLib.Param.CTRL_TYPE.RS232:
                         return Model.Content;
                     default:
                         return String.Empty;

@@ -30,9 +30,9 @@ namespace VideoWallApp
 
         public UnitCtrl(ConnLib.Param.CTRL_TYPE type, string content)
         {
-            // The tag is the TCP port (23) for TCP and the baud rate (19200) otherwise.
+            // The tag is the TCP port (23) for telnet and the baud rate (19200) otherwise.
             // Unsupported types are rejected later, in Connect.
-            Initialize(type, content, type == ConnLib.Param.CTRL_TYPE.TCP ? (Int32)23 : (Int32)19200);
+            Initialize(type, content, type == ConnLib.Param.CTRL_TYPE.TELNET ? (Int32)23 : (Int32)19200);
         }
 
         public UnitCtrl(ConnLib.Param.CTRL_TYPE type, String content, Int32 tag)
@@ -78,7 +78,7 @@ namespace VideoWallApp
                 {
                     switch (eType)
                     {
-                        case ConnLib.Param.CTRL_TYPE.TCP:
+                        case ConnLib.Param.CTRL_TYPE.TELNET:
                             m_oCtrl = new TelnetCtrl();
                             break;
 

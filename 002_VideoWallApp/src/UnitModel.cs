@@ -36,7 +36,7 @@ namespace VideoWallApp
 
         public CTRL_TYPE CtrlType
         {
-            get { return Ctrl == null ? CTRL_TYPE.TCP_CLIENT : Ctrl.eType; }
+            get { return Ctrl == null ? CTRL_TYPE.TELNET : Ctrl.eType; }
         }
 
         public bool IsConnected
@@ -261,8 +261,8 @@ namespace VideoWallApp
             {
                 DiscoveryItem = model;
                 Index = model.Id;
-                // TCP units are reached by IP address, others by the discovery content string.
-                if (model.Type == CTRL_TYPE.TCP_CLIENT)
+                // Telnet units are reached by IP address, serial ones by their port name.
+                if (model.Type == CTRL_TYPE.TELNET)
                     Ctrl = new UnitCtrl(model.Type, model.DetailInfo.sIpAddr);
                 else
                     Ctrl = new UnitCtrl(model.Type, model.Content);
@@ -1070,7 +1070,7 @@ namespace VideoWallApp
                 ConnectUnit(false);
                 System.Threading.Thread.Sleep(500);
             }
-            else if (CtrlType == CTRL_TYPE.TCP_CLIENT)
+            else if (CtrlType == CTRL_TYPE.TELNET)
             {
                 switch (cmd)
                 {

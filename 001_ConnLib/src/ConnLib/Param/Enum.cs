@@ -11,17 +11,6 @@ namespace ConnLib.Param
 		/// </summary>
 		TELNET,
 		RS232,
-
-		/// <summary>
-		/// The app's names for the same two kinds: a unit on the network, reached by telnet on
-		/// port 23 at its IP, and a serial port at 19200 baud.
-		/// </summary>
-		TCP = TELNET,
-		TCP_CLIENT = TELNET,
-		DEVICE = TELNET,
-		HID = TELNET,
-		UART = RS232,
-		GROUP = RS232,
 	}
 
 	/// <summary>
