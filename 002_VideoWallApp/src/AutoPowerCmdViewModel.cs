@@ -10,18 +10,18 @@ namespace VideoWallApp
     /// </summary>
     public class AutoPowerCmdViewModel : BaseViewModel
     {
-        private POWER_CTRL_TYPE m_nSelCtrlType = POWER_CTRL_TYPE.RS232;
+        private POWER_CTRL_TYPE m_eSelCtrlType = POWER_CTRL_TYPE.RS232;
         private string m_strCommand = string.Empty;
         private bool m_bUseHex = true;
         private bool m_bUseAscii = false;
 
         public POWER_CTRL_TYPE SelCtrlType
         {
-            get { return m_nSelCtrlType; }
+            get { return m_eSelCtrlType; }
             set
             {
-                if (m_nSelCtrlType == value) return;
-                m_nSelCtrlType = value;
+                if (m_eSelCtrlType == value) return;
+                m_eSelCtrlType = value;
                 OnPropertyChanged("SelCtrlType");
             }
         }
@@ -134,13 +134,13 @@ namespace VideoWallApp
                 // Each token is parsed in base 16, e.g. "4F" gives 79.
                 arAscii[k] = (byte)Convert.ToInt32(arHex[k], 16);
             }
-            return Encoding.GetEncoding(ASCII8).GetString(arAscii);
+            return Encoding.GetEncoding(CodePage).GetString(arAscii);
         }
 
         private string AsciiToHex(string ascii)
         {
             if (string.IsNullOrEmpty(ascii)) return string.Empty;
-            byte[] arAscii = Encoding.GetEncoding(ASCII8).GetBytes(ascii);
+            byte[] arAscii = Encoding.GetEncoding(CodePage).GetBytes(ascii);
             string[] arHex = new string[arAscii.Length];
             for (int k = 0; (k < arAscii.Length); k++)
             {
@@ -150,7 +150,7 @@ namespace VideoWallApp
             return string.Join(" ", arHex.Take(MaxLength));
         }
 
-        public int ASCII8
+        public int CodePage
         {
             // Both conversions use the same code page, so round trips keep byte values.
             get { return ConnLib.UdpBase.ANSI_CODEPAGE; }

@@ -5,7 +5,7 @@ namespace VideoWallApp
     // Members that UnitModel sends carry the unit's command text as their [Description], with
     // {0}, {1}... for the arguments in the order UnitModel passes them. In the *_CMD enums NONE
     // comes first, then the SET members, then the GET members, then MAX_NUM: UnitModel marks
-    // ranges of GETs as expected replies, one bit per value (EnumToHex), so values stay below 31.
+    // ranges of GETs as expected replies, one bit per value (EnumToBit), so values stay below 31.
 
     public enum UI_CMD
     {

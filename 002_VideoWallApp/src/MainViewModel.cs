@@ -55,17 +55,16 @@ namespace VideoWallApp
         /// </summary>
         public void ConnectionFinished()
         {
-            int nCo = UnitItems.Count;
-            var vu = UnitItems.Where(o => o.IsConnected);
-            if (0 == nCo || 0 == vu.Count())
+            int nSelected = UnitItems.Count;
+            var connected = UnitItems.Where(o => o.IsConnected);
+            if (0 == nSelected || 0 == connected.Count())
             {
                 ConnectionStatus = "Not ready, no unit is connected.";
                 IsConnectionFinished = false;
             }
             else
             {
-                var strCo = "{0} Selected {1} Connected";
-                ConnectionStatus = string.Format(strCo, nCo, vu.Count());
+                ConnectionStatus = string.Format("{0} Selected {1} Connected", nSelected, connected.Count());
                 IsConnectionFinished = true;
             }
             // IsProcessCompleted depends on IsConnectionFinished, so the view is told to re-read
@@ -214,28 +213,28 @@ namespace VideoWallApp
                 // All units whose discovery content matches the deleted item are removed, walking
                 // backwards because the query is re-evaluated against the collection as it
                 // shrinks.
-                var vu = UnitItems.Where(o => o.Model.DiscoveryItem != null && o.Model.DiscoveryItem.Content.Equals(item.Content));
-                for (int i = vu.Count() - 1; i >= 0; i--)
+                var deleted = UnitItems.Where(o => o.Model.DiscoveryItem != null && o.Model.DiscoveryItem.Content.Equals(item.Content));
+                for (int i = deleted.Count() - 1; i >= 0; i--)
                 {
-                    var unit = vu.ElementAt(i);
+                    var unit = deleted.ElementAt(i);
                     UnitItems.Remove(unit);
                 }
             }
         }
 
         /// <summary>
-        /// The selected unit with the lowest Id becomes master; dicUnit is null when nothing is
+        /// The selected unit with the lowest Id becomes master; first is null when nothing is
         /// selected.
         /// </summary>
         private void SetMaster()
         {
-            var dicUnit = ConnectionItem.SelUnitItems.Select(o => new { Content = o.Content, Id = o.Id })
+            var first = ConnectionItem.SelUnitItems.Select(o => new { Content = o.Content, Id = o.Id })
                           .OrderBy(o=> o.Id)
                           .FirstOrDefault();
-            var vu = UnitItems.Where(o => o.Model.DiscoveryItem != null && o.Model.DiscoveryItem.Content.Equals(dicUnit.Content));
-            if (vu.Count() > 0)
+            var master = UnitItems.Where(o => o.Model.DiscoveryItem != null && o.Model.DiscoveryItem.Content.Equals(first.Content));
+            if (master.Count() > 0)
             {
-                vu.FirstOrDefault().Model.IsMaster = true;
+                master.FirstOrDefault().Model.IsMaster = true;
             }
         }
 
@@ -312,8 +311,8 @@ namespace VideoWallApp
 
                 // The units are copied on the UI thread, which adds and removes them.
                 var units = Application.Current.Dispatcher.Invoke(() => UnitItems.ToArray());
-                var vu = units.Where(unit => unit.IsReady);
-                if (vu.Count() == units.Length) break;
+                var ready = units.Where(unit => unit.IsReady);
+                if (ready.Count() == units.Length) break;
 
                 // Waits up to one second; setting m_evStopChecker ends the wait early during
                 // shutdown.
@@ -332,7 +331,7 @@ namespace VideoWallApp
                     {
                         foreach (var item in units)
                         {
-                            if (vu.Contains(item) || null == item.Model) continue;
+                            if (ready.Contains(item) || null == item.Model) continue;
                             item.IsConnected = false;
                             item.IsConnected = true;
                         }

@@ -16,9 +16,9 @@ namespace VideoWallApp
 
                 // The letter cycles A to D with Id % 4 and the number is Id / 4, so Id 5 gives
                 // "1-B" and Id 8 gives "2-A".
-                byte[] byTemp = { (byte)((Id % 4) + 0x41) };
-                string sAbc = System.Text.Encoding.ASCII.GetString(byTemp);
-                return string.Format("{0}-{1}", (Id / 4), sAbc);
+                byte[] byLetter = { (byte)((Id % 4) + 0x41) };
+                string strLetter = System.Text.Encoding.ASCII.GetString(byLetter);
+                return string.Format("{0}-{1}", (Id / 4), strLetter);
             }
         }
 

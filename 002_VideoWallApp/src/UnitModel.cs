@@ -486,7 +486,7 @@ namespace VideoWallApp
             // Keys not yet in the dictionary are ignored, so status bits only start to count after
             // ResetStatus has run.
             if (m_dicInitStatus.ContainsKey(key))
-                m_dicInitStatus[key] |= EnumToHex(value);
+                m_dicInitStatus[key] |= EnumToBit(value);
             OnPropertyChanged("IsReady");
         }
 
@@ -1166,38 +1166,38 @@ namespace VideoWallApp
                     break;
                 case UI_CMD.TEST_POWER_OFF:
                     {
-                        AutoPowerCmdViewModel cmd1 = ((AutoPowerViewModel)sender).PowerOffCmd;                        
-                        if (POWER_CTRL_TYPE.RS232 == cmd1.SelCtrlType)
-                            SendCommand(POWER_CONFIG.TEST_POWER_OFF_232, cmd1.Format, cmd1.Command);
+                        AutoPowerCmdViewModel powerCmd = ((AutoPowerViewModel)sender).PowerOffCmd;                        
+                        if (POWER_CTRL_TYPE.RS232 == powerCmd.SelCtrlType)
+                            SendCommand(POWER_CONFIG.TEST_POWER_OFF_232, powerCmd.Format, powerCmd.Command);
                         else
-                            SendCommand(POWER_CONFIG.TEST_POWER_OFF_CEC, cmd1.Command);
+                            SendCommand(POWER_CONFIG.TEST_POWER_OFF_CEC, powerCmd.Command);
                     }
                     break;
                 case UI_CMD.SAVE_POWER_OFF:
                     {
-                        AutoPowerCmdViewModel cmd1 = ((AutoPowerViewModel)sender).PowerOffCmd;
-                        if (POWER_CTRL_TYPE.RS232 == cmd1.SelCtrlType)
-                            SendCommand(POWER_CONFIG.SET_POWER_OFF_232, cmd1.Format, cmd1.Command);
+                        AutoPowerCmdViewModel powerCmd = ((AutoPowerViewModel)sender).PowerOffCmd;
+                        if (POWER_CTRL_TYPE.RS232 == powerCmd.SelCtrlType)
+                            SendCommand(POWER_CONFIG.SET_POWER_OFF_232, powerCmd.Format, powerCmd.Command);
                         else
-                            SendCommand(POWER_CONFIG.SET_POWER_OFF_CEC, cmd1.Command);
+                            SendCommand(POWER_CONFIG.SET_POWER_OFF_CEC, powerCmd.Command);
                     }
                     break;
                 case UI_CMD.TEST_POWER_ON:
                     {
-                        AutoPowerCmdViewModel cmd1 = ((AutoPowerViewModel)sender).PowerOnCmd;
-                        if (POWER_CTRL_TYPE.RS232 == cmd1.SelCtrlType)
-                            SendCommand(POWER_CONFIG.TEST_POWER_ON_232, cmd1.Format, cmd1.Command);
+                        AutoPowerCmdViewModel powerCmd = ((AutoPowerViewModel)sender).PowerOnCmd;
+                        if (POWER_CTRL_TYPE.RS232 == powerCmd.SelCtrlType)
+                            SendCommand(POWER_CONFIG.TEST_POWER_ON_232, powerCmd.Format, powerCmd.Command);
                         else
-                            SendCommand(POWER_CONFIG.TEST_POWER_ON_CEC, cmd1.Command);
+                            SendCommand(POWER_CONFIG.TEST_POWER_ON_CEC, powerCmd.Command);
                     }
                     break;
                 case UI_CMD.SAVE_POWER_ON:
                     {
-                        AutoPowerCmdViewModel cmd1 = ((AutoPowerViewModel)sender).PowerOnCmd;
-                        if (POWER_CTRL_TYPE.RS232 == cmd1.SelCtrlType)
-                            SendCommand(POWER_CONFIG.SET_POWER_ON_232, cmd1.Format, cmd1.Command);
+                        AutoPowerCmdViewModel powerCmd = ((AutoPowerViewModel)sender).PowerOnCmd;
+                        if (POWER_CTRL_TYPE.RS232 == powerCmd.SelCtrlType)
+                            SendCommand(POWER_CONFIG.SET_POWER_ON_232, powerCmd.Format, powerCmd.Command);
                         else
-                            SendCommand(POWER_CONFIG.SET_POWER_ON_CEC, cmd1.Command);
+                            SendCommand(POWER_CONFIG.SET_POWER_ON_CEC, powerCmd.Command);
                     }
                     break;
                 case UI_CMD.LOAD_RS232_CONFIG:
@@ -1227,20 +1227,20 @@ namespace VideoWallApp
         protected override void OnValueChanged(object sender, KeyValuePair<Enum, object> arg)
         {
             PrintLog.Log("+, sender={0}, arg={1}", sender, arg);
-            Enum arg1 = arg.Key;
-            object arg2 = arg.Value;
+            Enum cmd = arg.Key;
+            object value = arg.Value;
             // Dispatches on the enum type of the key. Keys of any other enum type are not sent to
             // the unit.
-            if (typeof(NETWORK_CMD) == arg1.GetType())
-                OnValueChanged((NETWORK_CMD)arg1, arg2);
-            else if (typeof(WALL_CMD) == arg1.GetType())
-                OnValueChanged((WALL_CMD)arg1, arg2);
-            else if (typeof(INPUT_CMD) == arg1.GetType())
-                OnValueChanged((INPUT_CMD)arg1, arg2);
-            else if (typeof(OUTPUT_CMD) == arg1.GetType())
-                OnValueChanged((OUTPUT_CMD)arg1, arg2);
-            else if (typeof(POWER_CONFIG) == arg1.GetType())
-                OnValueChanged((POWER_CONFIG)arg1, arg2);
+            if (typeof(NETWORK_CMD) == cmd.GetType())
+                OnValueChanged((NETWORK_CMD)cmd, value);
+            else if (typeof(WALL_CMD) == cmd.GetType())
+                OnValueChanged((WALL_CMD)cmd, value);
+            else if (typeof(INPUT_CMD) == cmd.GetType())
+                OnValueChanged((INPUT_CMD)cmd, value);
+            else if (typeof(OUTPUT_CMD) == cmd.GetType())
+                OnValueChanged((OUTPUT_CMD)cmd, value);
+            else if (typeof(POWER_CONFIG) == cmd.GetType())
+                OnValueChanged((POWER_CONFIG)cmd, value);
             base.OnValueChanged(sender, arg);
             PrintLog.Log("-");
         }
@@ -1470,7 +1470,7 @@ namespace VideoWallApp
         /// Turns an enum value into a single bit: value 3 gives 1 &lt;&lt; 3 = 8. Each command's
         /// value must stay below 31, or the bit no longer fits in an int.
         /// </summary>
-        private int EnumToHex(Enum param)
+        private int EnumToBit(Enum param)
         {
             return (int)Math.Pow(2, Convert.ToInt32(param));
         }

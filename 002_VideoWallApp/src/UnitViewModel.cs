@@ -28,7 +28,7 @@ namespace VideoWallApp
         /// Latest slider key and value, held while a drag is in progress. Each new value overwrites
         /// the last, so only the final position is kept.
         /// </summary>
-        protected Enum m_strLastKey;
+        protected Enum m_eLastKey;
         protected Int32 m_nLastValue;
         /// <summary>
         /// Starts true so that value changes are posted at once until a drag begins.
@@ -277,7 +277,7 @@ namespace VideoWallApp
         {
             if (!m_bCanExecute)
             {
-                m_strLastKey = key;
+                m_eLastKey = key;
                 m_nLastValue = value;
                 return;
             }
@@ -307,7 +307,7 @@ namespace VideoWallApp
                         // value. The stored key is not cleared afterwards, so each later release
                         // posts the last dragged value again.
                         m_bCanExecute = Convert.ToBoolean(obj);
-                        OnValueChanged(m_strLastKey, m_nLastValue);
+                        OnValueChanged(m_eLastKey, m_nLastValue);
                     };
                 }
                 return m_oCanExecuteCommand;
