@@ -88,7 +88,7 @@ namespace VideoWallApp
                 // Setting the other flag calls back into this setter, which returns early because
                 // the value already matches.
                 UseAscii = !value;
-                if (0 == value.CompareTo(true))
+                if (value)
                 {
                     // Converts the existing text to hex when switching to hex mode.
                     Command = AsciiToHex(m_strCommand);
@@ -105,7 +105,7 @@ namespace VideoWallApp
                 if (m_bUseAscii == value) return;
                 m_bUseAscii = value;
                 UseHex = !value;
-                if (0 == value.CompareTo(true))
+                if (value)
                 {
                     // Converts hex pairs back to text; a token that is not valid hex throws
                     // FormatException.

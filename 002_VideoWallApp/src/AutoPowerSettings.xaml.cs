@@ -130,7 +130,7 @@ namespace VideoWallApp
 
                 // Inserts a space after every pair; k steps by three to skip the pair plus the
                 // space just inserted.
-                for (int k = 2; (k <= s.Length); s = s.Insert(k, " "), k++, k++, k++);
+                for (int k = 2; (k <= s.Length); s = s.Insert(k, " "), k += 3);
 
                 // Assigning Text raises TextChanged again; the second pass reproduces the same
                 // string.

@@ -260,7 +260,7 @@ namespace VideoWallApp
         private void InputSaveAll_Click(object sender, RoutedEventArgs e)
         {
             // Saves every input row of every unit, whether or not the unit is selected.
-            foreach (var vmItems in m_vmMain.UnitItems.Select(o => o.InputItems.Select(i => i)))
+            foreach (var vmItems in m_vmMain.UnitItems.Select(o => o.InputItems))
             {
                 foreach (InputItemViewModel item in vmItems)
                 {
@@ -271,7 +271,7 @@ namespace VideoWallApp
 
         private void OutputSaveAll_Click(object sender, RoutedEventArgs e)
         {
-            foreach (var vmItems in m_vmMain.UnitItems.Select(o => o.OutputItems.Select(i => i)))
+            foreach (var vmItems in m_vmMain.UnitItems.Select(o => o.OutputItems))
             {
                 foreach (OutputItemViewModel item in vmItems)
                 {

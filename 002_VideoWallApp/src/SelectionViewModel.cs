@@ -236,7 +236,7 @@ namespace VideoWallApp
             var ids = from o in this.SelUnitItems select o.Id;
             foreach (var id in ids)
             {
-                try { var single = this.SelUnitItems.SingleOrDefault(o => { return o.Id.Equals(id); }); }
+                try { this.SelUnitItems.SingleOrDefault(o => { return o.Id.Equals(id); }); }
                 catch (Exception) { PostErrorMessage(Message.ID_CONFLICT); return true; }
             }
             return false;

@@ -32,7 +32,7 @@ namespace VideoWallApp
         {
             // The tag is the TCP port (23) for telnet and the baud rate (19200) otherwise.
             // Unsupported types are rejected later, in Connect.
-            Initialize(type, content, type == ConnLib.Param.CTRL_TYPE.TELNET ? (Int32)23 : (Int32)19200);
+            Initialize(type, content, type == ConnLib.Param.CTRL_TYPE.TELNET ? 23 : (Int32)ConnLib.Param.BAUD_RATE.RATE_19200);
         }
 
         public UnitCtrl(ConnLib.Param.CTRL_TYPE type, String content, Int32 tag)

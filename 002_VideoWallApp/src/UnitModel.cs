@@ -13,7 +13,6 @@ using ConnLib.Param;
 using DiscoveryLib;
 using Utility;
 using Common = Utility.Common;
-using MyResource =System.Windows.Application;
 
 namespace VideoWallApp
 {

@@ -12,7 +12,7 @@ namespace Converter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (targetType != typeof(bool) && targetType != typeof(bool) && targetType != typeof(bool?))
+            if (targetType != typeof(bool) && targetType != typeof(bool?))
             {
                 return null;
             }
