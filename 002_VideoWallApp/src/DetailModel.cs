@@ -4,8 +4,8 @@ using System.Windows;
 namespace VideoWallApp
 {
     /// <summary>
-    /// Describes one entry in the wall: a unit with an id, a serial port by name, or a discovered device
-    /// by IP.
+    /// Describes one entry in the wall: a unit with an id, a serial port by name, or a discovered
+    /// device by IP.
     /// </summary>
     public class DetailModel : BaseModel
     {
